@@ -16,6 +16,7 @@ namespace GallaZa
         public LoginDialog()
         {
             InitializeComponent();
+            btnReg.NavigateUri = new Uri(Common.Constant.REGEDIT_URL);
         }
 
         /// <summary>
@@ -95,6 +96,8 @@ namespace GallaZa
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             tbUserAccount.Text = Properties.Settings.Default.UserName;
+            cbRemPSD.IsChecked = Properties.Settings.Default.RemPassword;
+            cbAutoLogin.IsChecked = Properties.Settings.Default.AutoLogin;
             if (cbRemPSD.IsChecked == true)
             {
                 pbUserPassword.Password = Properties.Settings.Default.Password;

@@ -1,6 +1,5 @@
 using GallaZa.Bean;
 using GallaZa.Chart;
-using GallaZa.ProxyIp;
 using GallaZa.Util;
 using PeaRoxy.CommonLibrary;
 using PeaRoxy.Windows;
@@ -29,9 +28,6 @@ using System.Windows.Navigation;
 using System.Windows.Threading;
 using System.IO.MemoryMappedFiles;
 using System.IO;
-using OpenVPN;
-using OpenVPN.Native;
-using OpenVPN.CLIManagement;
 using System.Data;
 
 namespace GallaZa

@@ -13,12 +13,12 @@ namespace GallaZa.Util
     static public class SSLocal
     {
         /// <summary>
-        /// Kills every wowspeeder-core process, including ones this app did not start.
+        /// Kills every wowspeeder-local process, including ones this app did not start.
         /// </summary>
         static public void CleanAllSSLocal()
         {
             bool somethingToDo = false;
-            foreach (Process s in Process.GetProcesses().Where(p => p.ProcessName == "wowspeeder-core"))
+            foreach (Process s in Process.GetProcesses().Where(p => p.ProcessName == "wowspeeder-local"))
             {
                 try
                 {

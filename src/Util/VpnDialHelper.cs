@@ -69,15 +69,14 @@ namespace GallaZa.Util
             iniFile.IniWriteValue(name, "Ipv6PrioritizeRemote", "0");
             iniFile.IniWriteValue(name, "PhoneNumber", address);
 
-            // Only IkeV2Only runs the IPsec preparation and writes VpnStrategy. Other values leave
-            // that key as it already was.
+            // Only IkeV2Only runs the IPsec preparation; every strategy is written as VpnStrategy.
             if (RasVpnStrategy== VpnDialHelper.RasVpnStrategy.IkeV2Only)
             {
                 VpnCheck.IpsecCheck();
-                iniFile.IniWriteValue(name, "VpnStrategy", ((int)RasVpnStrategy).ToString());
 
 
             }
+            iniFile.IniWriteValue(name, "VpnStrategy", ((int)RasVpnStrategy).ToString());
 
         }
 
@@ -131,6 +130,7 @@ namespace GallaZa.Util
 
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.UseShellExecute = false;
+            p.StartInfo.RedirectStandardOutput = true;
             if (process_Exited != null)
             {
                 p.EnableRaisingEvents = true;
