@@ -29,7 +29,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
     {
         public static readonly DependencyProperty ToolTipTextProperty = DependencyProperty.Register(
             "ToolTipText", typeof(string), typeof(TaskbarIcon),
-            new PropertyMetadata(null, (d, e) => ((TaskbarIcon)d).notifyIcon.Text = Truncate((string)e.NewValue)));
+            new PropertyMetadata(null, (d, e) => ((TaskbarIcon)d).notifyIcon.Text = (string)e.NewValue));
 
         public static readonly RoutedEvent TrayMouseDoubleClickEvent = EventManager.RegisterRoutedEvent(
             "TrayMouseDoubleClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TaskbarIcon));
@@ -109,12 +109,6 @@ namespace Hardcodet.Wpf.TaskbarNotification
         {
             notifyIcon.Visible = false;
             notifyIcon.Dispose();
-        }
-
-        // The tray tooltip holds at most 63 characters.
-        private static string Truncate(string text)
-        {
-            return text != null && text.Length > 63 ? text.Substring(0, 63) : text;
         }
     }
 }
