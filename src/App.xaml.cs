@@ -19,6 +19,7 @@ namespace GallaZa
     {
         private static Mutex myMutex;
         public static bool Debug = false;
+        public static string Password;
         private APILoginResponse loginResponse;
         private CookieContainer cookieContainer = new CookieContainer();
         public static APILoginResponse LoginResponse

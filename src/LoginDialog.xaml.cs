@@ -37,7 +37,7 @@ namespace GallaZa
             string userpass = pbUserPassword.Password.Trim();
 
             var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            var client = new RestClient("http://be2.vpnservice.example/login");
+            var client = new RestClient("https://be2.vpnservice.example/login");
             var request = new RestRequest(Method.POST);           
             request.AddParameter("email", username);
             request.AddParameter("password", userpass);
@@ -51,6 +51,10 @@ namespace GallaZa
                     if (response.StatusCode == HttpStatusCode.OK)
                     {
                         var apiResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<APIBaseModel<APILoginResponse>>(response.Content);
+                        if (apiResponse == null)
+                        {
+                            return;
+                        }
                         if (!apiResponse.IsSuccessed())
                         {
                             App.ShowNotifyMessage(apiResponse.Message, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Warning);
@@ -65,7 +69,10 @@ namespace GallaZa
                             }
                         }
                         Properties.Settings.Default.UserName = username;
-                        Properties.Settings.Default.Password = userpass;
+                        // The password is saved only when it is to be remembered; the session
+                        // keeps it in App.Password.
+                        Properties.Settings.Default.Password = cbRemPSD.IsChecked.Value ? userpass : "";
+                        App.Password = userpass;
                         Properties.Settings.Default.RemPassword = cbRemPSD.IsChecked.Value;
                         Properties.Settings.Default.AutoLogin = cbAutoLogin.IsChecked.Value;
                         Properties.Settings.Default.Save();

@@ -195,6 +195,7 @@ namespace GallaZa
                     byte[] data = new byte[128];
 
                     mm.ReadArray<byte>(0, data,0,128);
+                    mm.Dispose();
                     var str = Encoding.UTF8.GetString(data).TrimEnd();
                     var d = str.Split(':');
                     if (d.Length == 2)
@@ -351,13 +352,13 @@ namespace GallaZa
 
         private void _do(object state)
         {
-            var client = new RestClient("http://apip.service.example/client/checkheart");
+            var client = new RestClient("https://apip.service.example/client/checkheart");
             var request = new RestRequest(Method.POST);
             request.AddParameter("username", Properties.Settings.Default.UserName);
-            request.AddParameter("password", Properties.Settings.Default.Password);
+            request.AddParameter("password", App.Password);
             int randcode = new Random().Next(100, 1000);
             request.AddParameter("randcode", randcode);
-            string sign = PeaRoxy.CommonLibrary.Common.Md5(Properties.Settings.Default.UserName + Properties.Settings.Default.Password + "SIGN_SALT_PLACEHOLDER" + randcode);
+            string sign = PeaRoxy.CommonLibrary.Common.Md5(Properties.Settings.Default.UserName + App.Password + "SIGN_SALT_PLACEHOLDER" + randcode);
             request.AddParameter("sign", sign);
             IRestResponse response = client.Execute(request);
             Console.WriteLine("line"+response.Content);
@@ -496,6 +497,8 @@ namespace GallaZa
                 App.ShowNotifyMessage("线路未选择", Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Warning);
                 return;
             }
+            this.CurrentLine.onConnected -= currentNode_onConnected;
+            this.CurrentLine.onDisConnected -= currentNode_onDisConnected;
             this.CurrentLine.onConnected += currentNode_onConnected;
             this.CurrentLine.onDisConnected += currentNode_onDisConnected;
             if (CurrentGame==null)
@@ -535,6 +538,10 @@ namespace GallaZa
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 APIBaseModel<NodeInfo> apiResult = Newtonsoft.Json.JsonConvert.DeserializeObject<APIBaseModel<NodeInfo>>(response.Content);
+                if (apiResult == null)
+                {
+                    return null;
+                }
                 if (apiResult.IsSuccessed())
                 {
                     return apiResult.Data;
@@ -565,7 +572,7 @@ namespace GallaZa
             string account = string.Join("-", deviceId, currentNodeInfo.Id.ToString(), App.LoginResponse.addition_ip);
             string finger;
             if (!nproxy.Start(currentNodeInfo.Server_address + ":" + currentNodeInfo.Server_port,
-                Properties.Settings.Default.UserName, Properties.Settings.Default.Password, account, currentGame.Id, out finger, out err))
+                Properties.Settings.Default.UserName, App.Password, account, currentGame.Id, out finger, out err))
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -612,7 +619,7 @@ namespace GallaZa
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 var result = Newtonsoft.Json.JsonConvert.DeserializeObject<APIBaseModel<PeaRoxy.Windows.Network.WinAPI.Route[]>>(response.Content);
-                return result.Data;
+                return result?.Data;
             }
             App.ShowNotifyMessage(response.ErrorMessage, Hardcodet.Wpf.TaskbarNotification.BalloonIcon.Warning);
             return null;

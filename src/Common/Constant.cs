@@ -61,7 +61,7 @@ namespace GallaZa.Common
                 if (cpu == "")
                 {
                     //Get only the first CPU's ID
-                    cpu = mo.Properties["processorID"].Value.ToString();
+                    cpu = System.Convert.ToString(mo.Properties["processorID"].Value);
                     // Stops after the first instance, so multi-socket machines still yield a
                     // single id.
                     break;

@@ -308,11 +308,11 @@ namespace GallaZa.Util
                 byte[] nbAccountingStartReq =
                     (new byte[] { AUTH_VERSION_V2 })
                     .Concat((new byte[] { ACCOUNTING_START }))
-                    .Concat((new byte[] { (byte)username.Length }))
+                    .Concat((new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(username) }))
                     .Concat(System.Text.Encoding.Default.GetBytes(username))
-                    .Concat(new byte[] { (byte)password.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(password) })
                     .Concat(System.Text.Encoding.Default.GetBytes(password))
-                    .Concat(new byte[] { (byte)otherInfo.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(otherInfo) })
                     .Concat(System.Text.Encoding.Default.GetBytes(otherInfo))
                     .ToArray();
                 // Every length, including this leading total, is a single byte, so each field and
@@ -389,11 +389,11 @@ namespace GallaZa.Util
                 byte[] nbAccountingUpdateReq =
                     (new byte[] { AUTH_VERSION_V2 })
                     .Concat((new byte[] { ACCOUNTING_UPDATE }))
-                    .Concat((new byte[] { (byte)username.Length }))
+                    .Concat((new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(username) }))
                     .Concat(System.Text.Encoding.Default.GetBytes(username))
-                    .Concat(new byte[] { (byte)sessionId.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(sessionId) })
                     .Concat(System.Text.Encoding.Default.GetBytes(sessionId))
-                    .Concat(new byte[] { (byte)otherInfo.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(otherInfo) })
                     .Concat(System.Text.Encoding.Default.GetBytes(otherInfo))
                     .ToArray();
                 // The update is fire-and-forget: no reply is read, and the layout matches the
@@ -438,11 +438,11 @@ namespace GallaZa.Util
                 byte[] nbAccountingStopReq =
                     (new byte[] { AUTH_VERSION_V2 })
                     .Concat((new byte[] { ACCOUNTING_STOP }))
-                    .Concat((new byte[] { (byte)username.Length }))
+                    .Concat((new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(username) }))
                     .Concat(System.Text.Encoding.Default.GetBytes(username))
-                    .Concat(new byte[] { (byte)sessionId.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(sessionId) })
                     .Concat(System.Text.Encoding.Default.GetBytes(sessionId))
-                    .Concat(new byte[] { (byte)otherInfo.Length })
+                    .Concat(new byte[] { (byte)System.Text.Encoding.Default.GetByteCount(otherInfo) })
                     .Concat(System.Text.Encoding.Default.GetBytes(otherInfo))
                     .ToArray();
                 // Same layout as the update request, with opcode 3. No reply is read.

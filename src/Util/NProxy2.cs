@@ -66,7 +66,7 @@ namespace GallaZa.Util
             }
 
             //call the UI handler
-            StatusEventHandler?.Invoke(this, new StatusEventArgs2(NProxyStatus2.TUNNEL_START_SUCCESSED));
+            StatusEventHandler?.Invoke(this, new StatusEventArgs2(NProxyStatus2.TAP_INSTALL_SUCCESSED));
 
             //Start!
             string[] args = { "-c", QuoteArgument(server), "-username", QuoteArgument(username), "-password", QuoteArgument(password), "-socks", QuoteArgument(socks), "-tun2socks=" + openvpn.ToString(), "-mutex=false", "-verbose" };
@@ -87,8 +87,8 @@ namespace GallaZa.Util
                     // A YES file needs at least two fields. Without them data[1] throws and the
                     // file is treated as absent.
                     String[] data = File.ReadAllText(RESULT_FILE_YES).Split(',');
-                    result = data[0];
                     string handshakeInfo = data[1];
+                    result = data[0];
                     // The file is deleted so a later Start cannot read a stale result.
                     File.Delete(RESULT_FILE_YES);
                 }

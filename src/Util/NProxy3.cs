@@ -59,6 +59,7 @@ namespace GallaZa.Util
 
             // The name and the 512-byte size must match what rennevio-core.exe opens. The mapping
             // is kept in a field so it stays alive after Start returns.
+            this.mmf?.Dispose();
             this.mmf = MemoryMappedFile.CreateOrOpen("rennevio.socksredirector.userdata", 512, MemoryMappedFileAccess.ReadWrite);
 
             Dictionary<string, string> jsonDict = new Dictionary<string, string>();
@@ -78,6 +79,7 @@ namespace GallaZa.Util
             MemoryMappedViewAccessor accessor = this.mmf.CreateViewAccessor(0, 512);
             // Unused trailing bytes stay zero, which marks where the JSON ends.
             accessor.WriteArray(0, buffer, 0, buffer.Length);
+            accessor.Dispose();
 
             this.ppsocks = PeaRoxy.Windows.Common.CreateProcess("rennevio-core.exe", null, !App.Debug, true, false, false, true);
 
@@ -95,10 +97,12 @@ namespace GallaZa.Util
                         accessor = mmfResult.CreateViewAccessor(0, 512);
                         byte[] result = new byte[512];
                         accessor.ReadArray(0, result, 0, 512);
-                        // The reply is "code,message", for example "0,ok". Only the first two
-                        // comma-separated fields are used.
-                        String[] arr = UTF8Encoding.UTF8.GetString(result).TrimEnd().Split(',');
-                        if (arr.Length >= 1)
+                        accessor.Dispose();
+                        // The reply is "code,message", for example "0,ok", padded with zero bytes.
+                        // Only the first two comma-separated fields are used; a block with no code
+                        // yet keeps the wait going.
+                        String[] arr = UTF8Encoding.UTF8.GetString(result).TrimEnd('\0').TrimEnd().Split(',');
+                        if (arr[0].Length >= 1)
                         {
                             errorCode = arr[0];
                             if (arr.Length >= 2)

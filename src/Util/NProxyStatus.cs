@@ -38,6 +38,8 @@ namespace GallaZa.Util
     {
         [Description("虚拟网卡安装失败")]
         TAP_INSTALL_FAILED,
+        [Description("虚拟网卡安装成功")]
+        TAP_INSTALL_SUCCESSED,
         [Description("隧道启动中")]
         TUNNEL_START_ING,
         [Description("隧道启动成功")]

@@ -66,23 +66,22 @@ namespace GallaZa.Util
             {
                 if (sc == null) return;
                 // Only stopped services are started, and Start does not wait for the service to
-                // reach Running. Start failures are shown as a tray balloon rather than thrown.
-                if (sc.Status == ServiceControllerStatus.Stopped)
+                // reach Running. A missing service and start failures are shown as a tray balloon
+                // rather than thrown.
+                try
                 {
-                    try
+                    if (sc.Status == ServiceControllerStatus.Stopped)
                     {
                         sc.Start();
                     }
-                    catch (InvalidOperationException e)
-                    {
-                        App.ShowNotifyMessage(e.Message, BalloonIcon.Error);
-                    }
-                    catch (Win32Exception e)
-                    {
-                        App.ShowNotifyMessage(e.Message, BalloonIcon.Error);
-                    }
-
-
+                }
+                catch (InvalidOperationException e)
+                {
+                    App.ShowNotifyMessage(e.Message, BalloonIcon.Error);
+                }
+                catch (Win32Exception e)
+                {
+                    App.ShowNotifyMessage(e.Message, BalloonIcon.Error);
                 }
             }
         }

@@ -109,8 +109,8 @@ namespace GallaZa.Util
             p.Start();
             if (process_OutputDataReceived != null)
             {
-                p.BeginOutputReadLine();
                 p.OutputDataReceived += process_OutputDataReceived;
+                p.BeginOutputReadLine();
             }
 
         }
@@ -140,8 +140,8 @@ namespace GallaZa.Util
             p.Start();
             if (process_OutputDataReceived != null)
             {
-                p.BeginOutputReadLine();
                 p.OutputDataReceived += process_OutputDataReceived;
+                p.BeginOutputReadLine();
             }
         }
 

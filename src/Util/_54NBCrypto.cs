@@ -17,6 +17,7 @@ namespace GallaZa.Util
 
         AesCryptoServiceProvider aes = new AesCryptoServiceProvider();
         static readonly RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
+        bool encrypted = false;
 
         public _54NBCrypto(string iv, string key)
         {
@@ -49,6 +50,11 @@ namespace GallaZa.Util
         {
             // Overwrites the instance key, which a later Decrypt(text) call then uses.
             aes.Key = Encoding.UTF8.GetBytes(key);
+            // Each later message gets a fresh random IV, so no two messages share one; GetIV
+            // returns the IV of the last message.
+            if (encrypted)
+                aes.IV = Encoding.UTF8.GetBytes(RandomIV());
+            encrypted = true;
             byte[] buffer = Encoding.UTF8.GetBytes(text);
             using (var encryptor = aes.CreateEncryptor())
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,34 @@ namespace GallaZa.Tests
         }
 
         [Fact]
+        public void ConnectAndDisconnectHandRasdialOutputToTheHandler()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "rasdial"), "#!/bin/sh\necho \"$@\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(folder, "rasdial")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            var lines = new BlockingCollection<string>();
+            DataReceivedEventHandler handler = (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+            try
+            {
+                VpnDialHelper.ConnectVpn("rennevio", "bob", "pw 12", "/tmp/pb", handler, null);
+                Assert.True(lines.TryTake(out string line, 5000));
+                Assert.Equal("rennevio bob pw 12 /phonebook:/tmp/pb", line);
+
+                VpnDialHelper.DiconnectVpn("rennevio", handler, null);
+                Assert.True(lines.TryTake(out line, 5000));
+                Assert.Equal("rennevio /disconnect", line);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void CleanAllSSLocalEndsAStaleLocalProxy()
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -66,6 +95,9 @@ namespace GallaZa.Tests
             string hex = crypto.Encrypt("hello", "abcdefghijklmnop");
 
             Assert.Equal("82E2EF3DDCDB23434B4E402D9E9C4B41", hex);
+            string again = crypto.Encrypt("hello", "abcdefghijklmnop");
+            Assert.NotEqual(hex, again);
+            Assert.Equal("hello", new _54NBCrypto(crypto.GetIV(), "abcdefghijklmnop").Decrypt(again).TrimEnd('\0'));
             Assert.Equal("hello", new _54NBCrypto("0123456789ABCDEF", "abcdefghijklmnop").Decrypt(hex).TrimEnd('\0'));
             Assert.Null(crypto.Decrypt("not hex at all!!"));
         }

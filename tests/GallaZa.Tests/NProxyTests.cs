@@ -95,6 +95,12 @@ namespace GallaZa.Tests
                 served = Serve(listener, new byte[0]);
                 NProxy.AccountingStop("127.0.0.1", port, "bob", "sess", "x");
                 Assert.Equal(new byte[] { 13, 2, 3 }.Concat(body).ToArray(), await served);
+
+                // Each length counts the encoded bytes, not the characters.
+                byte[] name = Encoding.Default.GetBytes("鲍勃");
+                served = Serve(listener, new byte[0]);
+                NProxy.AccountingUpdate("127.0.0.1", port, "鲍勃", "sess", "x");
+                Assert.Equal(new byte[] { (byte)(name.Length + 10), 2, 2, (byte)name.Length }.Concat(name).Concat(Field("sess")).Concat(Field("x")).ToArray(), await served);
             }
             finally
             {
