@@ -100,7 +100,7 @@ namespace GallaZa
         /// </summary>
         private void getSupportGameListLocal()
         {
-            var apiResponse = JsonConvert.DeserializeObject<APIBaseModel<List<GameInfo>>>(File.ReadAllText("Local\\game.json", Encoding.Default));
+            var apiResponse = JsonConvert.DeserializeObject<APIBaseModel<List<GameInfo>>>(File.ReadAllText(Common.Constant.LOCAL_GAME_FILE, Encoding.Default));
             if (apiResponse == null)
             {
                 return;

@@ -332,8 +332,7 @@ namespace GallaZa
                 {
                     App.LoginResponse = loginDialog.loginResponse;
                     RefreshUserInfo();
-                    TimerCallback tcb = new TimerCallback(_do);
-                    timer = new System.Threading.Timer(tcb,null,20000,60000);
+                    timer = new System.Threading.Timer(CheckHeart, null, 20000, 60000);
                     CurrentGame = App.GetSelectedGame();
                     if (CurrentGame!=null)
                     {
@@ -350,7 +349,7 @@ namespace GallaZa
 
         System.Threading.Timer timer;
 
-        private void _do(object state)
+        private void CheckHeart(object state)
         {
             var client = new RestClient("https://apip.service.example/client/checkheart");
             var request = new RestRequest(Method.POST);
@@ -434,11 +433,11 @@ namespace GallaZa
         {
             foreach (var node in GameLineList)
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(work), node);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(PingNode), node);
             }
         }
 
-        private void work(object obj)
+        private void PingNode(object obj)
         {
             NodeInfo nodeInfo = obj as NodeInfo;
             long time = 0;
@@ -555,7 +554,7 @@ namespace GallaZa
             return null;
         }
 
-        private void ProxyWork(object proxyiPs)
+        private void ProxyWork(object state)
         {
             string err;
             Output.WriteLine("Start Get DeviceId");
@@ -570,9 +569,9 @@ namespace GallaZa
             }
             Output.WriteLine("DeviceId:" + deviceId);
             string account = string.Join("-", deviceId, currentNodeInfo.Id.ToString(), App.LoginResponse.addition_ip);
-            string finger;
+            string errorCode;
             if (!nproxy.Start(currentNodeInfo.Server_address + ":" + currentNodeInfo.Server_port,
-                Properties.Settings.Default.UserName, App.Password, account, currentGame.Id, out finger, out err))
+                Properties.Settings.Default.UserName, App.Password, account, currentGame.Id, out errorCode, out err))
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
@@ -627,7 +626,7 @@ namespace GallaZa
 
         private PeaRoxy.Windows.Network.WinAPI.Route[] GetProxyIPsLocal()
         {
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<APIBaseModel<PeaRoxy.Windows.Network.WinAPI.Route[]>>(System.IO.File.ReadAllText("Local\\route.json"));
+            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<APIBaseModel<PeaRoxy.Windows.Network.WinAPI.Route[]>>(System.IO.File.ReadAllText(Common.Constant.LOCAL_ROUTE_FILE));
             return result.Data;
         }
 
