@@ -56,7 +56,7 @@ namespace GallaZa.Util
         /// Writes the entry as an INI section named after the connection, overwriting any keys that
         /// already exist.
         /// </summary>
-        public static void CreateVpn(string name, RasVpnStrategy RasVpnStrategy, string phoneBookPath, string address)
+        public static void CreateVpn(string name, RasVpnStrategy strategy, string phoneBookPath, string address)
         {
             IniFile iniFile = new IniFile(phoneBookPath);
 
@@ -70,13 +70,13 @@ namespace GallaZa.Util
             iniFile.IniWriteValue(name, "PhoneNumber", address);
 
             // Only IkeV2Only runs the IPsec preparation; every strategy is written as VpnStrategy.
-            if (RasVpnStrategy== VpnDialHelper.RasVpnStrategy.IkeV2Only)
+            if (strategy == RasVpnStrategy.IkeV2Only)
             {
                 VpnCheck.IpsecCheck();
 
 
             }
-            iniFile.IniWriteValue(name, "VpnStrategy", ((int)RasVpnStrategy).ToString());
+            iniFile.IniWriteValue(name, "VpnStrategy", ((int)strategy).ToString());
 
         }
 
@@ -90,11 +90,11 @@ namespace GallaZa.Util
         {
            
             // rasdial arguments: entry name, user, password and phonebook path, each quoted.
-            string commandAdd = "\"{0}\" \"{1}\"  \"{2}\" /phonebook:\"{3}\"";
+            string argumentsFormat = "\"{0}\" \"{1}\"  \"{2}\" /phonebook:\"{3}\"";
 
             Process p = new Process();
             p.StartInfo.FileName = "rasdial";
-            p.StartInfo.Arguments = string.Format(commandAdd, EscapeArgument(name), EscapeArgument(id), EscapeArgument(password), EscapeArgument(phoneBookPath));
+            p.StartInfo.Arguments = string.Format(argumentsFormat, EscapeArgument(name), EscapeArgument(id), EscapeArgument(password), EscapeArgument(phoneBookPath));
 
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.UseShellExecute = false;
@@ -115,18 +115,18 @@ namespace GallaZa.Util
 
         }
 
-        public static void DiconnectVpn(string name)
+        public static void DisconnectVpn(string name)
         {
-            DiconnectVpn(name, null, null);
+            DisconnectVpn(name, null, null);
         }
 
-        public static void DiconnectVpn(string name, DataReceivedEventHandler process_OutputDataReceived, EventHandler process_Exited)
+        public static void DisconnectVpn(string name, DataReceivedEventHandler process_OutputDataReceived, EventHandler process_Exited)
         {
-            string commandAdd = "\"{0}\" /disconnect ";
+            string argumentsFormat = "\"{0}\" /disconnect ";
 
             Process p = new Process();
             p.StartInfo.FileName = "rasdial";
-            p.StartInfo.Arguments = string.Format(commandAdd, EscapeArgument(name));
+            p.StartInfo.Arguments = string.Format(argumentsFormat, EscapeArgument(name));
 
             p.StartInfo.CreateNoWindow = true;
             p.StartInfo.UseShellExecute = false;
@@ -184,7 +184,7 @@ namespace GallaZa.Util
                 if (adapter.NetworkInterfaceType == ifType)
                 {
                     // The name match is exact and case-sensitive, and the first match is returned.
-                    if (string.Equals(adapter.Name as string, vpnName))
+                    if (string.Equals(adapter.Name, vpnName))
                     {
                         // 此时就是我们想要的网卡
                         return adapter;

@@ -54,7 +54,7 @@ namespace GallaZa.Tests
                 Assert.True(lines.TryTake(out string line, 5000));
                 Assert.Equal("rennevio bob pw 12 /phonebook:/tmp/pb", line);
 
-                VpnDialHelper.DiconnectVpn("rennevio", handler, null);
+                VpnDialHelper.DisconnectVpn("rennevio", handler, null);
                 Assert.True(lines.TryTake(out line, 5000));
                 Assert.Equal("rennevio /disconnect", line);
             }
