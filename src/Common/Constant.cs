@@ -17,7 +17,7 @@ namespace GallaZa.Common
         /// Relative to the application folder; it starts with a backslash so it can be appended
         /// straight to a directory path.
         /// </summary>
-        public const string CARTIFICATE_PATH = "\\Resources\\ca.cert.pem";
+        public const string CERTIFICATE_PATH = "\\Resources\\ca.cert.pem";
 
         public const string TEMP_PROXY_IPS = "\\Temp\\proxy_ips.json";
 

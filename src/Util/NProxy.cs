@@ -40,7 +40,7 @@ namespace GallaZa.Util
         private const int AUTH_METHOD_NOT_SUPPORTED = 0xff;
 
         //socks命令是否成功
-        private const int SOCKS_CMD_SUCCSESS = 0x00;
+        private const int SOCKS_CMD_SUCCESS = 0x00;
 
         //nb验证V1
         private const int AUTH_VERSION_V1 = 1;
@@ -80,7 +80,7 @@ namespace GallaZa.Util
         /// Static, so one keep-alive timer serves every NProxy instance in the process. It is
         /// created on the first successful authentication and reused after that.
         /// </summary>
-        private static DispatcherTimer breakDT = null;
+        private static DispatcherTimer accountingTimer = null;
 
         public EventHandler<StatusEventArgs> StatusEventHandler;
 
@@ -161,19 +161,19 @@ namespace GallaZa.Util
             // info.
             TapTunnelModule.AuthInfo = new string[] { acctUserName, acctSessionId, acctOtherInfo };
 
-            if (breakDT == null)
+            if (accountingTimer == null)
             {
                 // Bound to the application dispatcher, so Start needs a running WPF Application.
                 // The Tick handler captures the instance that first created the timer and reads
                 // that instance's fields.
-                breakDT = new DispatcherTimer(DispatcherPriority.Background, Application.Current.Dispatcher);
-                breakDT.Tick += (s, arg) => AccountingUpdate(acctAddress, acctPort, acctUserName, acctSessionId, acctOtherInfo);
+                accountingTimer = new DispatcherTimer(DispatcherPriority.Background, Application.Current.Dispatcher);
+                accountingTimer.Tick += (s, arg) => AccountingUpdate(acctAddress, acctPort, acctUserName, acctSessionId, acctOtherInfo);
                 // Every 3 minutes an update request tells the server the session is still alive.
-                breakDT.Interval = new TimeSpan(0, 3, 0);
+                accountingTimer.Interval = new TimeSpan(0, 3, 0);
             }
             // Start is also called when the timer is already running, so each successful Start
             // restarts the 3-minute count.
-            breakDT.Start();
+            accountingTimer.Start();
 
 
 
@@ -245,9 +245,9 @@ namespace GallaZa.Util
             }
             // The timer exists only after at least one successful authentication in this process.
             // Only then is a stop request sent for the stored session.
-            if (breakDT != null)
+            if (accountingTimer != null)
             {
-                breakDT.Stop();
+                accountingTimer.Stop();
                 AccountingStop(acctAddress, acctPort, acctUserName, acctSessionId, acctOtherInfo);
             }
             if (shadowsocks != null)

@@ -43,7 +43,7 @@ namespace GallaZa.Util
 
         MemoryMappedFile mmf;
 
-        Process ppsocks = null;
+        Process coreProcess = null;
 
         /// <summary>
         /// Returns true only when the helper writes result code "0" within about 25 seconds.
@@ -81,7 +81,7 @@ namespace GallaZa.Util
             accessor.WriteArray(0, buffer, 0, buffer.Length);
             accessor.Dispose();
 
-            this.ppsocks = PeaRoxy.Windows.Common.CreateProcess("rennevio-core.exe", null, !App.Debug, true, false, false, true);
+            this.coreProcess = PeaRoxy.Windows.Common.CreateProcess("rennevio-core.exe", null, !App.Debug, true, false, false, true);
 
             errorCode = errorMessage = "";
             // Polls five times at 5-second intervals, so it waits at most 25 seconds. The result
@@ -136,7 +136,7 @@ namespace GallaZa.Util
         public bool IsRunning()
         {
             // True only while the started helper process is still alive.
-            return ppsocks != null && !ppsocks.HasExited;
+            return coreProcess != null && !coreProcess.HasExited;
         }
 
         /// <summary>
@@ -145,10 +145,10 @@ namespace GallaZa.Util
         /// </summary>
         public void Stop()
         {
-            if (ppsocks != null && !ppsocks.HasExited)
+            if (coreProcess != null && !coreProcess.HasExited)
             {
-                ppsocks.Kill();
-                ppsocks.WaitForExit();
+                coreProcess.Kill();
+                coreProcess.WaitForExit();
                 StatusEventHandler?.Invoke(this, new StatusEventArgs3(NProxyStatus3.STOPPED));
             }
         }

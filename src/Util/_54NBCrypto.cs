@@ -73,7 +73,7 @@ namespace GallaZa.Util
             {
                 // Dashes are ignored, and an odd final hex digit is dropped. A non-hex pair throws
                 // FormatException, which is returned as null.
-                buffer = HexToStr(text);
+                buffer = HexToBytes(text);
             }
             catch
             {
@@ -100,14 +100,13 @@ namespace GallaZa.Util
             return this.Decrypt(text, null);
         }
 
-        private byte[] HexToStr(string hex)
+        private byte[] HexToBytes(string hex)
         {
             hex = hex.Replace("-", "");
             byte[] bytes = new byte[hex.Length / 2];
             for (int i = 0; i < bytes.Length; i++)
             {
-                // IV_LENGTH is 16 and doubles as the hex radix here.
-                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), IV_LENGTH);
+                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
             }
             return bytes;
         }
